@@ -1,0 +1,18 @@
+using System.Text.Json.Serialization;
+
+namespace Jalridex.Pritenex.Binaries.Models.JFrogBinary;
+
+public record JFrogBinaryCachedData(
+    [property: JsonPropertyName("repo_key")] string RepoKey,
+    [property: JsonPropertyName("path")] string Path,
+    [property: JsonPropertyName("name")] string Name,
+    [property: JsonPropertyName("sha256")] string Sha256,
+    [property: JsonPropertyName("size")] long Size
+)
+{
+    /// <summary>
+    /// Empty strings and zero size let the event's parameterless constructor build non-null
+    /// placeholder data.
+    /// </summary>
+    public JFrogBinaryCachedData() : this("", "", "", "", 0) { }
+}
