@@ -3,7 +3,6 @@ using Mddso.Common.Data.Entities;
 using Mddso.Common.Data.Entities.ExtendedEntities;
 using Mddso.Common.Data.Projections;
 using Mddso.Common.Data.Repositories;
-using Mddso.Common.Extensions;
 using Mddso.Common.Helpers;
 using Mddso.Common.Models;
 using Mddso.Common.Services.Classes;

@@ -1,5 +1,4 @@
 using Microsoft.Extensions.Logging;
-using Mddso.Common.Classes;
 using Mddso.Common.Constants;
 using Mddso.Common.Data.Entities;
 using Mddso.Common.Data.Entities.ExtendedEntities;

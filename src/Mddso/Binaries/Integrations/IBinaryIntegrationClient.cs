@@ -6,10 +6,8 @@ using Jalridex.Mddso.Binaries.Mediator.CopyPackage.CopyBetweenServices;
 using Jalridex.Mddso.Binaries.Exceptions;
 using Microsoft.Extensions.Logging;
 using Jalridex.Mddso.Binaries.Models.Remediation;
-using Jalridex.Mddso.Binaries.Mediator.ReplicateFile;
 using System.Threading;
 using Jalridex.Mddso.Binaries.Constants;
-using Jalridex.Mddso.Binaries.Utils;
 using Jalridex.Mddso.Binaries.Services.Interfaces;
 
 namespace Jalridex.Mddso.Binaries.Integrations

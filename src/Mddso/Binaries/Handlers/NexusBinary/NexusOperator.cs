@@ -1,8 +1,6 @@
 using Microsoft.Extensions.Logging;
 using Mddso.Common;
-using Mddso.Common.Constants.RemediationMessages;
 using Mddso.Common.Models;
-using Mddso.Common.Models.Remediation.RemediationOperatorModels;
 using Jalridex.Mddso.Binaries.Constants;
 using Jalridex.Mddso.Binaries.Exceptions;
 using Jalridex.Mddso.Binaries.Handlers.NexusBinary.Interfaces;

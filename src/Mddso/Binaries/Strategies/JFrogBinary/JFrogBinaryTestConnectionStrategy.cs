@@ -3,7 +3,7 @@ using Mddso.Common.Services.Interfaces.ServiceSpecific.Strategies;
 using Jalridex.Mddso.Binaries.Exceptions;
 using Jalridex.Mddso.Binaries.Models.JFrogBinary;
 using Jalridex.Mddso.Binaries.Services;
-using static Mddso.Common.Services.Interfaces.ServiceSpecific.Strategies.TestConnectionCommandResponse;
+using static jalridex.mdss.eventbus.common.RpcResponse;
 
 namespace Jalridex.Mddso.Binaries.Strategies.JFrogBinary;
 /// <summary>

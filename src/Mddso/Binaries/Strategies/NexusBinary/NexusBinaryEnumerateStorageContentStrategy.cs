@@ -221,7 +221,7 @@ internal sealed class NexusBinaryEnumerateStorageContentStrategy : IEnumerateSto
 			// The index moves past the whole slice, not just the kept items, so dropped
 			// repositories are not visited again on later pages.
 			currentIndex += repositoriesToValidate.Count;
-			isLastResult = currentIndex == allRepositories.Count;
+			isLastResult = currentIndex >= allRepositories.Count;
 		}
 
 		return new EnumerateNexusRepositoriesResponse

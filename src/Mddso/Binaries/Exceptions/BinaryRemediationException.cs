@@ -1,0 +1,3 @@
+namespace Jalridex.Mddso.Binaries.Exceptions;
+
+public class BinaryRemediationException(string message) : Exception(message);

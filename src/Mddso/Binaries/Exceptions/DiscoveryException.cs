@@ -1,0 +1,3 @@
+namespace Jalridex.Mddso.Binaries.Exceptions;
+
+public class DiscoveryException(string message) : Exception(message);

@@ -1,0 +1,3 @@
+namespace Jalridex.Mddso.Binaries.Exceptions;
+
+public class JFrogHandlerException(string message) : Exception(message);

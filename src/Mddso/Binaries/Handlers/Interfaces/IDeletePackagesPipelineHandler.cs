@@ -1,0 +1,6 @@
+using MediatR;
+using Jalridex.Mddso.Binaries.Models.Remediation;
+
+namespace Jalridex.Mddso.Binaries.Handlers.Interfaces;
+
+internal interface IDeletePackagesPipelineHandler : IRequestHandler<DeletePackagesPipelineCommandRequest>;

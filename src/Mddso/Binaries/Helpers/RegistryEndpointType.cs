@@ -1,0 +1,10 @@
+namespace Jalridex.Mddso.Binaries.Helpers;
+
+public enum RegistryEndpointType
+{
+    Artifact,
+    Aql,
+    Repository,
+    Download,
+    Upload
+}
