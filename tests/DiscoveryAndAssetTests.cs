@@ -31,7 +31,8 @@ public class DiscoveryAndAssetTests
         });
     }
 
-    private static readonly string[] NpmFiles = ["left-pad/1.2.0/left-pad-1.2.0.tgz", "left-pad/1.3.0/left-pad-1.3.0.tgz", "is-odd/3.0.1/is-odd-3.0.1.tgz"];
+    // The first version has build metadata, whose "+" must reach the server as it is.
+    private static readonly string[] NpmFiles = ["left-pad/1.2.0+build.5/left-pad-1.2.0+build.5.tgz", "left-pad/1.3.0/left-pad-1.3.0.tgz", "is-odd/3.0.1/is-odd-3.0.1.tgz"];
 
     [Fact]
     public async Task Discovery_OfAFileLayoutRepository_GivesOneObjectPerArtifact()
@@ -93,7 +94,7 @@ public class DiscoveryAndAssetTests
     }
 
     [Fact]
-    public async Task AssetListing_FollowsEveryPage_AndAFailedStatusEndsWithWhatWasGathered()
+    public async Task AssetListing_FollowsEveryPage_AndAFailedStatusThrows()
     {
         await using var harness = new Harness();
         string[] files = ["a/1.txt", "a/2.txt", "b/3.txt", "c/4.txt", "d/5.txt"];
@@ -101,10 +102,9 @@ public class DiscoveryAndAssetTests
         var nexusOperator = harness.Get<INexusOperator>();
 
         var assets = await nexusOperator.GetAllAssetsForRepository(Harness.Nexus(url), "raw-hosted");
-        var refused = await nexusOperator.GetAllAssetsForRepository(Harness.Nexus(url, "wrong"), "raw-hosted");
 
         Assert.Equal(files, assets.Select(asset => asset.Path));
         Assert.All(assets, asset => Assert.Equal($"{url}repository/raw-hosted/{asset.Path}", asset.DownloadUrl));
-        Assert.Empty(refused);
+        await Assert.ThrowsAsync<BinaryServiceException>(() => nexusOperator.GetAllAssetsForRepository(Harness.Nexus(url, "wrong"), "raw-hosted"));
     }
 }

@@ -1,5 +1,4 @@
 using jalridex.mdcs.common;
-using System.Web;
 
 namespace Jalridex.Mddso.Binaries.Helpers;
 
@@ -8,9 +7,8 @@ internal sealed class JFrogRegistryApiEndpointBuilder : IJFrogRegistryApiEndpoin
     public string BuildUrl(RegistryEndpointType endpointType, string repositoryName, string artifactPath, string domain)
     {
         var path = GetPath(endpointType, repositoryName, artifactPath);
-        // The whole combined URL is URL-decoded after joining, so escaped characters in the
-        // repository or path are turned back into their raw form.
-        return HttpUtility.UrlDecode(UriUtils.Combine(new Uri(domain), "artifactory" + path));
+        // The combined URL is not decoded, so a "+" or an escape in the repository or path stays as it is.
+        return UriUtils.Combine(new Uri(domain), "artifactory" + path);
     }
 
     private static string GetPath(RegistryEndpointType endpointType, string repositoryName, string artifactPath)

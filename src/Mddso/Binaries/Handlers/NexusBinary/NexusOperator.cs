@@ -34,8 +34,7 @@ namespace Jalridex.Mddso.Binaries.Handlers.NexusBinary
 
         /// <summary>
         /// Follows continuationToken pages until the server stops sending one. A failed status or a
-        /// null body ends the loop early and returns the assets gathered so far without throwing,
-        /// so the caller cannot tell a complete listing from a partial one.
+        /// null body on any page throws BinaryServiceException, so a partial listing is never returned.
         /// </summary>
         public async Task<List<NexusAsset>> GetAllAssetsForRepository(NexusCredentialsMessage nexusCredentials, string repositoryName, CancellationToken cancellationToken = default)
         {
@@ -58,8 +57,8 @@ namespace Jalridex.Mddso.Binaries.Handlers.NexusBinary
                     queryUrl += $"&continuationToken={Uri.EscapeDataString(continuationToken)}";
                 }
 
-                // Counted before the request is sent, so the total includes a page that then
-                // failed; one failed first request still reports one page.
+                // Counted before the request is sent, so a page that then fails is still counted
+                // in its error; one failed first request reports page one.
                 pageCount++;
                 _logger.LogDebug("Fetching components page {PageNumber} for repository {RepositoryName}.", pageCount, repositoryName);
                 using var request = _repositoryService.BuildHttpRequest(HttpMethod.Get, queryUrl, nexusCredentials, null, null);
@@ -68,14 +67,14 @@ namespace Jalridex.Mddso.Binaries.Handlers.NexusBinary
                 if (!response.IsSuccessStatusCode)
                 {
                     _logger.LogError("Failed to list components for repository {RepositoryName}. StatusCode: {StatusCode}", repositoryName, response.StatusCode);
-                    break;
+                    throw new BinaryServiceException($"Failed to list components for repository {repositoryName}. StatusCode: {response.StatusCode}");
                 }
 
                 var componentsResponse = await response.Content.ReadFromJsonAsync<NexusComponentsResponse>(cancellationToken);
                 if (componentsResponse == null)
                 {
                     _logger.LogDebug("Received null components response on page {PageNumber} for repository {RepositoryName}.", pageCount, repositoryName);
-                    break;
+                    throw new BinaryServiceException($"Received null components response on page {pageCount} for repository {repositoryName}.");
                 }
 
                 int pageAssetCount = 0;
