@@ -31,11 +31,11 @@ public class RemediationTests
         ScanExtProps = new AdditionalProperties { ProtocolType = protocol, RepositoryName = "raw-hosted", RepositoryType = "raw", WorkflowId = "workflow-1" }
     };
 
-    private static ServiceConnection Connection(string destinationService, string destinationRepository, string destinationType = "raw", string sourceService = "nexus-a") => new()
+    private static ServiceConnection Connection(string destinationService, string destinationRepository, string destinationType = "raw", string sourceService = "nexus-a", string sourceType = "raw") => new()
     {
         SourceServiceId = sourceService,
         SourceRepositoryId = "raw-hosted@" + sourceService,
-        SourceRepositoryPackageType = "raw",
+        SourceRepositoryPackageType = sourceType,
         DestinationServiceId = destinationService,
         DestinationRepositoryId = $"{destinationRepository}@{destinationService}",
         DestinationRepositoryPackageType = destinationType
@@ -51,10 +51,10 @@ public class RemediationTests
     }
 
     /// <summary>Fills the host's stores as the host does, then sends the request through the mediator.</summary>
-    private static async Task Send(Harness harness, Workflow workflow, Scan scan, Dictionary<string, string> storages, IBaseRequest request)
+    private static async Task Send(Harness harness, Workflow workflow, Scan scan, Dictionary<string, string> storages, IBaseRequest request, params FileWithScanResult[] moreFiles)
     {
         harness.Get<InMemoryWorkflowRepository>()[workflow.Id] = workflow;
-        harness.Get<InMemoryScanFiles>()[scan.Id] = [.. Files];
+        harness.Get<InMemoryScanFiles>()[scan.Id] = [.. Files, .. moreFiles];
         foreach (var (storageId, credentials) in storages) harness.Get<InMemoryStorageClient>()[storageId] = credentials;
         await harness.Get<IMediator>().Send(request);
     }
@@ -79,12 +79,16 @@ public class RemediationTests
     public async Task DeletePipeline_DeletesTheBlockedFiles_AndKeepsTheOthers()
     {
         await using var harness = new Harness();
-        var url = await ServerA(harness);
+        const string Wheel = "lib/packages/foo/1.0/foo-1.0.whl";
+        var url = await harness.StartServer(Harness.Repository("raw-hosted", "raw", Blocked, Allowed, Wheel));
         var scan = NewScan();
+        // A path that ends at the package name is searched by that name.
+        var package = new FileWithScanResult { Path = "lib/packages/foo", CoreResult = Files[0].CoreResult };
 
-        await Send(harness, NewWorkflow(packageDelete: true), scan, Storages(("nexus-a", url)), new DeletePackagesPipelineCommandRequest { Scan = scan });
+        await Send(harness, NewWorkflow(packageDelete: true), scan, Storages(("nexus-a", url)), new DeletePackagesPipelineCommandRequest { Scan = scan }, package);
 
         Assert.Null(await Read(url, "raw-hosted", Blocked));
+        Assert.Null(await Read(url, "raw-hosted", Wheel));
         Assert.Equal("content of " + Allowed, await Read(url, "raw-hosted", Allowed));
     }
 
@@ -129,14 +133,14 @@ public class RemediationTests
     }
 
     [Fact]
-    public async Task CopyPipeline_CopiesAllowedFilesBetweenServers_AlongTheAllowedLane()
+    public async Task CopyPipeline_CopiesAllowedFilesBetweenServers_AlongTheAllowedLane_FromAnyFormatIntoRaw()
     {
         await using var harness = new Harness();
         var urlA = await ServerA(harness);
         var urlB = await harness.StartServer(Harness.Repository("raw-clean"));
         var scan = NewScan();
 
-        await Send(harness, NewWorkflow(allowedCopy: [Connection("nexus-b", "raw-clean")]), scan, Storages(("nexus-a", urlA), ("nexus-b", urlB)),
+        await Send(harness, NewWorkflow(allowedCopy: [Connection("nexus-b", "raw-clean", sourceType: "maven2")]), scan, Storages(("nexus-a", urlA), ("nexus-b", urlB)),
             new CopyFilesPipelineCommandRequest { Scan = scan });
 
         Assert.Equal("content of " + Allowed, await Read(urlB, "raw-clean", Allowed));
@@ -144,13 +148,14 @@ public class RemediationTests
     }
 
     [Fact]
-    public async Task CopyPipeline_SkipsOtherSourcesAndDisabledLanes_AndGoesOnPastAFormatMismatch()
+    public async Task CopyPipeline_SkipsOtherSourcesAndDisabledLanes_AndGoesOnPastAFormatMismatchOrMissingCredentials()
     {
         await using var harness = new Harness();
         var url = await ServerA(harness);
         var scan = NewScan();
         var workflow = NewWorkflow(allowedCopy:
         [
+            Connection("nexus-without-credentials", "raw-clean"),
             Connection("nexus-a", "maven-releases", destinationType: "maven2"),
             Connection("nexus-a", "raw-other", sourceService: "other-service"),
             Connection("nexus-a", "raw-quarantine")
@@ -162,6 +167,21 @@ public class RemediationTests
         Assert.Null(await Read(url, "raw-other", Allowed));
         Assert.Equal("content of " + Allowed, await Read(url, "raw-quarantine", Allowed));
         Assert.Null(await Read(url, "raw-quarantine", Blocked));
+    }
+
+    [Fact]
+    public async Task CopyPipeline_WithBothLanesOnOnePair_UploadsTheWholeFileForEachLane()
+    {
+        await using var harness = new Harness();
+        var url = await ServerA(harness);
+        var scan = NewScan();
+        ServiceConnection[] quarantine = [Connection("nexus-a", "raw-quarantine")];
+
+        await Send(harness, NewWorkflow(blockedCopy: quarantine, allowedCopy: quarantine), scan, Storages(("nexus-a", url)),
+            new CopyFilesPipelineCommandRequest { Scan = scan });
+
+        Assert.Equal("content of " + Blocked, await Read(url, "raw-quarantine", Blocked));
+        Assert.Equal("content of " + Allowed, await Read(url, "raw-quarantine", Allowed));
     }
 
     [Fact]

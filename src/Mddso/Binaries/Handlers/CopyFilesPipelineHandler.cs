@@ -117,11 +117,14 @@ internal sealed class CopyFilesPipelineHandler(
             return null;
         }
 
-        // A missing credential record throws instead of returning null, unlike the parse and
-        // deserialize failures. In Handle it escapes to the caller; for a destination lookup it
-        // aborts every remaining file and connection.
-        var encryptedCredentials = await _storageClient.GetStorageCredentials(storageId, cancellationToken)
-                ?? throw new Exception("Failed to retrieve credentials for storage ID " + storageId);
+        // A missing credential record gives null like the parse and deserialize failures, so a
+        // destination without one fails only its own connection.
+        var encryptedCredentials = await _storageClient.GetStorageCredentials(storageId, cancellationToken);
+        if (encryptedCredentials is null)
+        {
+            _logger.LogError("Failed to retrieve credentials for storage ID {StorageId}", storageId);
+            return null;
+        }
 
         if (!_credentialsDeserializer.TryDeserializeCredentials(encryptedCredentials, parsedProtocolType, out var credentials))
         {

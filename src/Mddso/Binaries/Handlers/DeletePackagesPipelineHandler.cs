@@ -159,18 +159,15 @@ namespace Jalridex.Mddso.Binaries.Handlers
         }
 
         /// <summary>
-        /// Returns a fresh object carrying only IsEnabled, so none of the workflow's other settings
-        /// reach the evaluation helper.
+        /// Returns the workflow's own setting, so all of it, hard-delete settings included, reaches
+        /// the evaluation helper.
         /// </summary>
         private PackageDeleteRemediation? GetPackageDeleteRemediation(Workflow workflow)
         {
             var remediation = workflow.FileRemediations.Binary.Blocked.PackageDelete;
             if (remediation.IsEnabled)
             {
-                return new PackageDeleteRemediation
-                {
-                    IsEnabled = true
-                };
+                return remediation;
             }
             _logger.LogError("Package Deletion remediation couldn't be found or is disabled in the workflow with Id: {WorkflowId}!", workflow.Id);
             return null;

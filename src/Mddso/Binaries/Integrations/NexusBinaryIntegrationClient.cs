@@ -42,17 +42,17 @@ internal partial class NexusBinaryIntegrationClient : IBinaryIntegrationClient
         restClient = httpClientProvider.GetHttpClient();
     }
 
-    [GeneratedRegex("/packages/([^/]+)/")]
+    [GeneratedRegex("/packages/([^/]+)")]
     private static partial Regex NexusPackagesPathRegex();
 
     /// <summary>
     /// Domain is joined to the path with no separator, so it must already end in "/". Repository
-    /// and name are put into the query unescaped.
+    /// and name are escaped into the query.
     /// </summary>
     private static string GetSearchAssetUrl(string domain, string repositoryKey, string packageName)
     {
         const string searchAssetPath = "service/rest/v1/search/assets";
-        return $"{domain}{searchAssetPath}?repository={repositoryKey}&name={packageName}";
+        return $"{domain}{searchAssetPath}?repository={Uri.EscapeDataString(repositoryKey)}&name={Uri.EscapeDataString(packageName)}";
     }
 
     public async Task<HttpResponseMessage> DeleteArtifact(
@@ -111,7 +111,7 @@ internal partial class NexusBinaryIntegrationClient : IBinaryIntegrationClient
 
     /// <summary>
     /// The download is read with headers only, so the body is streamed straight into the upload and
-    /// never buffered. Any failure is logged with the paths and then rethrown.
+    /// buffered only when more than one lane uploads it. Any failure is logged with the paths and then rethrown.
     /// </summary>
     public async Task CopyArtifact(CopyFileInServiceCommandRequest request, CancellationToken cancellationToken = default!)
     {
@@ -187,11 +187,18 @@ internal partial class NexusBinaryIntegrationClient : IBinaryIntegrationClient
             throw new InvalidOperationException($"No enabled copy remediation matches source '{sourceRepository}' to destination '{destinationRepository}' in workflow.");
         }
 
-        // All lanes share one stream. It is not rewound between lanes, so any lane after the first
-        // reads from wherever the previous upload stopped.
+        // One stream can be uploaded only once, so with more than one lane it is read into memory
+        // first and each lane uploads its own copy from the start.
+        byte[]? content = null;
+        if (lanes.Count > 1)
+        {
+            using var buffer = new MemoryStream();
+            await packageStream.CopyToAsync(buffer, cancellationToken);
+            content = buffer.ToArray();
+        }
         foreach (var lane in lanes)
         {
-            await UploadForLane(lane.Name, lane.Connection, path, packageStream, nexusDestinationCredentials, destinationRepository, cancellationToken);
+            await UploadForLane(lane.Name, lane.Connection, path, content is null ? packageStream : new MemoryStream(content), nexusDestinationCredentials, destinationRepository, cancellationToken);
         }
     }
 
@@ -215,11 +222,11 @@ internal partial class NexusBinaryIntegrationClient : IBinaryIntegrationClient
         {
             throw new System.Exception("Source packages can be copied into raw destination repos or the same type with source");
         }
-        // The form field is named after the source type, for example "maven2.asset", or
-        // "raw.asset1" for raw sources.
-        var assetKeySuffix = sourcePackageType == RawRepositoryType
-            ? sourcePackageType + Asset1Suffix
-            : sourcePackageType + AssetSuffix;
+        // The form field is named after the destination type, for example "maven2.asset", or
+        // "raw.asset1" for raw destinations.
+        var assetKeySuffix = destinationPackageType == RawRepositoryType
+            ? destinationPackageType + Asset1Suffix
+            : destinationPackageType + AssetSuffix;
         var fileStreamContent = new StreamContent(artifactStream);
         var multipartContent = new MultipartFormDataContent
         {
