@@ -77,11 +77,12 @@ public static class RepositoryServerApp
         nexus.MapPost("/service/rest/v1/components", async (string repository, HttpRequest request) =>
         {
             var form = await request.ReadFormAsync();
+            var format = store.Format(repository);
             // The file comes in the field named after the repository's format, such as "raw.asset1" or "maven2.asset".
-            if (form.Files.FirstOrDefault(file => file.Name.StartsWith(store.Format(repository) + ".asset", StringComparison.Ordinal)) is not { } file)
+            if (form.Files.FirstOrDefault(file => file.Name.StartsWith(format + ".asset", StringComparison.Ordinal)) is not { } file)
                 return Results.BadRequest();
             // A raw repository takes the directory and file name fields; any other stores the file under its name.
-            var path = store.Format(repository) == "raw"
+            var path = format == "raw"
                 ? $"{form["raw.directory"].ToString().Trim('/')}/{form["raw.asset1.filename"]}".TrimStart('/')
                 : file.FileName;
             using var content = new MemoryStream();
