@@ -35,13 +35,13 @@ public sealed class JFrogBinaryRegularDiscoveryHandler : IDiscoveryHandler
 
         // Only JFrog storage messages are accepted. Any other type is rejected before any remote
         // call is made.
-        if (discoveryData.StorageMessage is not DiscoveryStorageMessage<JFrogCredentialsMessage> jFroggyBinaryCredentialsMessage)
+        if (discoveryData.StorageMessage is not DiscoveryStorageMessage<JFrogCredentialsMessage> jFrogStorageMessage)
         {
             throw new ArgumentException("Invalid discovery storage message type. Expected JFrogCredentialsMessage.");
         }
 
         // we need the credentials
-        var jFrogCredentialsMessage = jFroggyBinaryCredentialsMessage.Credentials;
+        var jFrogCredentialsMessage = jFrogStorageMessage.Credentials;
         // Only access-token credentials are supported by the operator calls below.
         if (jFrogCredentialsMessage is not JFrogAccessTokenTypeCredentialsMessage jfrogCredentials)
         {
