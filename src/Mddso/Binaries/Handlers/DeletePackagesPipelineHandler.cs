@@ -24,7 +24,6 @@ namespace Jalridex.Mddso.Binaries.Handlers
     /// </summary>
     internal class DeletePackagesPipelineHandler : IDeletePackagesPipelineHandler
     {
-        // ── DI fields ────────────────────────────────────────────────────────
         private readonly ILogger<DeletePackagesPipelineHandler> _logger;
         private readonly IWorkflowRepository _workflowRepository;
         private readonly IRemediationHelper<DeletePackagesPipelineHandler> _remediationHelper;
@@ -33,7 +32,6 @@ namespace Jalridex.Mddso.Binaries.Handlers
         private readonly ICredentialsDeserializer _credentialsDeserializer;
         private readonly IDeletePackageHandler _deletePackageHandler;
 
-        // ── Static state ─────────────────────────────────────────────────────
         private static readonly bool IsSslCertificateValidationIgnored = CommonEnvironmentVariables.IsSslCertificateValidationIgnored;
 
         public DeletePackagesPipelineHandler(
@@ -54,8 +52,6 @@ namespace Jalridex.Mddso.Binaries.Handlers
             _deletePackageHandler = deletePackageHandler;
         }
 
-        // ── Handle ───────────────────────────────────────────────────────────
-
         public async Task Handle(DeletePackagesPipelineCommandRequest request, CancellationToken cancellationToken = default)
         {
             // Checked once up front; later steps rely on the token being passed to each awaited
@@ -63,15 +59,12 @@ namespace Jalridex.Mddso.Binaries.Handlers
             cancellationToken.ThrowIfCancellationRequested();
             _logger.LogInformation("Starting delete packages pipeline for scan {ScanId}", request.Scan.Id);
 
-            // 1. Validate scan extension properties
             var scanExtProps = ValidateScanExtProps(request);
             if (scanExtProps is null) return;
 
-            // 2. Resolve workflow
             var workflow = await ResolveWorkflow(scanExtProps, request.Scan.Id, cancellationToken);
             if (workflow is null) return;
 
-            // 3. Validate protocol type
             var protocolType = scanExtProps.ProtocolType;
             // Checked here, before any workflow or package lookup work, because credentials and
             // the delete request both depend on the protocol.
@@ -81,19 +74,16 @@ namespace Jalridex.Mddso.Binaries.Handlers
                 return;
             }
 
-            // 4. Get deletion remediation from workflow
             var packageDeleteRemediation = GetPackageDeleteRemediation(workflow);
             // A disabled deletion setting in the workflow is the normal opt-out path; it stops the
             // run before any packages or credentials are fetched.
             if (packageDeleteRemediation is null) return;
             _logger.LogDebug("Package delete remediation found and enabled for workflow {WorkflowId}", workflow.Id);
 
-            // 5. Resolve packages
             var packages = await ResolvePackages(request, cancellationToken);
             // Only a null list stops the run; an empty list continues and simply deletes nothing.
             if (packages is null) return;
 
-            // 6. Get and deserialize repository credentials
             var credentialsMessage = await ResolveCredentials(request.Scan.StorageId, protocolType, cancellationToken);
             // Credentials are fetched last, after the run is known to need them.
             if (credentialsMessage is null) return;
@@ -102,8 +92,6 @@ namespace Jalridex.Mddso.Binaries.Handlers
             await ProcessPackageRemediation(credentialsMessage, packages, scanExtProps, packageDeleteRemediation, cancellationToken);
             _logger.LogInformation("Completed delete packages pipeline for scan {ScanId}", request.Scan.Id);
         }
-
-        // ── Private Methods ──────────────────────────────────────────────────
 
         private async Task ProcessPackageRemediation(
             CredentialsMessage credentials,
