@@ -68,13 +68,11 @@ internal partial class NexusBinaryIntegrationClient : IBinaryIntegrationClient
                 $"Expected credentials of type {typeof(NexusBasicAuthCredentialsMessage).FullName}");
         }
 
-        // Objects to Base64
-        var authString = "Basic";
         // Basic auth is Base64 of "user:password" in UTF-8. It is built once and set on both the
         // search and the delete request.
         var authToken = Convert.ToBase64String(
             Encoding.UTF8.GetBytes($"{nexusCredentials.Username}:{nexusCredentials.Password}"));
-        var authHeader = new AuthenticationHeaderValue(authString, authToken);
+        var authHeader = new AuthenticationHeaderValue("Basic", authToken);
 
         var searchAssetUrl = GetSearchAssetUrl(nexusCredentials.Domain, request.RepositoryKey, request.Path);
         // Paths holding "/packages/" are searched by the single segment after it, for example
@@ -113,7 +111,7 @@ internal partial class NexusBinaryIntegrationClient : IBinaryIntegrationClient
     /// The download is read with headers only, so the body is streamed straight into the upload and
     /// buffered only when more than one lane uploads it. Any failure is logged with the paths and then rethrown.
     /// </summary>
-    public async Task CopyArtifact(CopyFileInServiceCommandRequest request, CancellationToken cancellationToken = default!)
+    public async Task CopyArtifact(CopyFileInServiceCommandRequest request, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
         try
@@ -140,7 +138,7 @@ internal partial class NexusBinaryIntegrationClient : IBinaryIntegrationClient
     /// The download always uses this client's own credentials. Only the destination credentials are
     /// passed on for the upload.
     /// </summary>
-    public async Task CopyCrossInstanceArtifact(CopyFileBetweenServicesCommandRequest request, CancellationToken cancellationToken = default!)
+    public async Task CopyCrossInstanceArtifact(CopyFileBetweenServicesCommandRequest request, CancellationToken cancellationToken = default)
     {
         var downloadUploadRequest = new CopyFileInServiceCommandRequest
         {
@@ -155,7 +153,7 @@ internal partial class NexusBinaryIntegrationClient : IBinaryIntegrationClient
         await CopyArtifact(downloadUploadRequest, cancellationToken);
     }
 
-    public async Task<HttpResponseMessage> DownloadArtifact(string sourceRepository, string repositoryPath, string? sourceRepositoryType = null, CancellationToken cancellationToken = default!)
+    public async Task<HttpResponseMessage> DownloadArtifact(string sourceRepository, string repositoryPath, string? sourceRepositoryType = null, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
         _logger.LogDebug("Downloading artifact from Nexus: {Repository}/{Path}",
@@ -171,7 +169,7 @@ internal partial class NexusBinaryIntegrationClient : IBinaryIntegrationClient
     private async Task UploadArtifact(string sourceRepository, string destinationRepository,
         global::Mddso.Common.Services.Interfaces.ServiceSpecific.CredentialsMessage destinationCredentials,
         string path, Workflow workflow,
-        Stream packageStream, CancellationToken cancellationToken = default!)
+        Stream packageStream, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
         _logger.LogDebug("Uploading artifact to Nexus: {Repository}/{Path}", destinationRepository, path);
