@@ -54,7 +54,7 @@ internal class JFrogBinaryEnumerateStorageContentStrategy : IEnumerateStorageCon
 
         try
         {
-            var paginationProps = enumerateStorageContentEvent.Pagination;
+            var pagination = enumerateStorageContentEvent.Pagination;
             var search = enumerateStorageContentEvent.Search;
             var connectionName = storageMessage.Name;
             var serviceId = storageMessage.Id;
@@ -89,7 +89,7 @@ internal class JFrogBinaryEnumerateStorageContentStrategy : IEnumerateStorageCon
 
             // With no pagination the whole search result goes back in one response, and
             // prioritization by scanned repositories is skipped.
-            if (paginationProps == null)
+            if (pagination == null)
             {
                 var responseMessage = search != null && totalRepositories == 0
                     ? "No repositories match your search criteria. Please try different search terms."
@@ -107,7 +107,7 @@ internal class JFrogBinaryEnumerateStorageContentStrategy : IEnumerateStorageCon
                 return nonPaginatedResult;
             }
 
-            var numberOfRequestedItems = paginationProps.PageSize ?? 0;
+            var numberOfRequestedItems = pagination.PageSize ?? 0;
             // When searching, scanned repositories get no priority, so search results are paged in
             // plain order. Otherwise the priority list from the event is used, and it is fetched
             // by service id only when the event has none.
@@ -132,7 +132,7 @@ internal class JFrogBinaryEnumerateStorageContentStrategy : IEnumerateStorageCon
                 // This is only the last page when the scanned repositories alone make up the whole
                 // matching set.
                 var isLastPage = validatedScannedRepositories.Count == totalRepositories;
-                var pagination = PaginationHelper.CreateNextPagination(paginationProps, nextPriorityToHash, null, isLastPage);
+                var nextPagination = PaginationHelper.CreateNextPagination(pagination, nextPriorityToHash, null, isLastPage);
                 var scannedOnlyResult = new EnumerateStorageContentRpcResponse
                 {
                     Result = RpcResponse.ResultType.Success
@@ -141,22 +141,21 @@ internal class JFrogBinaryEnumerateStorageContentStrategy : IEnumerateStorageCon
                 {
                     Result = RpcResponse.ResultType.Success,
                     Repositories = validatedScannedRepositories,
-                    Pagination = pagination,
+                    Pagination = nextPagination,
                     PrioritizedRepositories = prioritizedRepositories
                 }));
                 return scannedOnlyResult;
             }
 
-            var request = new PaginationProps
+            var paginationProps = new PaginationProps
             {
                 NumberOfRequestedItems = numberOfRequestedItems,
                 PrioritizedRepositories = prioritizedRepositories,
-                Pagination = paginationProps!,
-                Cursor = paginationProps!.Cursor
+                Pagination = pagination,
+                Cursor = pagination.Cursor
             };
 
-            var paginatedResult = await FetchPaginatedRepositories(request, validatedScannedRepositories, repositories, search);
-            return paginatedResult;
+            return await FetchPaginatedRepositories(paginationProps, validatedScannedRepositories, repositories, search);
         }
         catch (Exception ex)
         {
@@ -180,13 +179,13 @@ internal class JFrogBinaryEnumerateStorageContentStrategy : IEnumerateStorageCon
         var pagination = paginationProps.Pagination;
         // A missing or non-numeric cursor leaves currentMark at 0, so paging starts from the
         // beginning.
-        var _ = int.TryParse(pagination?.Cursor, out var currentMark);
-        var nextPriorityOrderBy = paginationProps.PrioritizedRepositories;
+        int.TryParse(pagination?.Cursor, out var currentMark);
+        var prioritizedRepositories = paginationProps.PrioritizedRepositories;
         var isLastPage = false;
 
         // The result starts with the scanned repositories, so they always come before the
         // cursor-walked ones in the page.
-        var unscannedRepositories = new List<JFrogArtifactoryRepository>(validatedScannedRepositories);
+        var allValidRepositories = new List<JFrogArtifactoryRepository>(validatedScannedRepositories);
 
         // The loop repeats because filtering can drop items from a batch. For example, if 7 are
         // requested and 2 of them were already in the priority list, only 5 are added and the loop
@@ -199,9 +198,9 @@ internal class JFrogBinaryEnumerateStorageContentStrategy : IEnumerateStorageCon
                 Id = MetadataHelper.GetRepoNativeId(repository.Id),
             }).ToList();
 
-            var validatedRepositories = RepositoryHelper.GetValidatedRepositories(nextPriorityOrderBy, batchedRepositories);
-            unscannedRepositories.AddRange(validatedRepositories.Repositories);
-            nextPriorityOrderBy = validatedRepositories.PrioritizedRepositories;
+            var validatedRepositories = RepositoryHelper.GetValidatedRepositories(prioritizedRepositories, batchedRepositories);
+            allValidRepositories.AddRange(validatedRepositories.Repositories);
+            prioritizedRepositories = validatedRepositories.PrioritizedRepositories;
             numberOfRequestedItems -= (ushort)validatedRepositories.Repositories.Count;
             // The cursor moves by the number of items read, not the number kept, so filtered-out
             // items are not read again on the next page.
@@ -211,7 +210,7 @@ internal class JFrogBinaryEnumerateStorageContentStrategy : IEnumerateStorageCon
 
         // An empty search result returns no pagination, so the client gets no cursor to continue
         // from.
-        if (search != null && unscannedRepositories.Count == 0)
+        if (search != null && allValidRepositories.Count == 0)
         {
             var nonMatchedSearchContentResult = new EnumerateStorageContentRpcResponse
             {
@@ -222,12 +221,12 @@ internal class JFrogBinaryEnumerateStorageContentStrategy : IEnumerateStorageCon
             nonMatchedSearchContentResult.Content = JsonObject.Create(JsonSerializer.SerializeToElement(new EnumerateArtifactoryRepositoriesResponse
             {
                 Result = RpcResponse.ResultType.Success,
-                Repositories = unscannedRepositories,
+                Repositories = allValidRepositories,
             }));
             return Task.FromResult( nonMatchedSearchContentResult );
         }
 
-        var objectHash = ObjectHashHelper.ComputeObjectHash(nextPriorityOrderBy);
+        var objectHash = ObjectHashHelper.ComputeObjectHash(prioritizedRepositories);
         // The next cursor is the absolute index into the matching list, stored as a string.
         var nextPagination = PaginationHelper.CreateNextPagination(pagination, objectHash, currentMark.ToString(), isLastPage);
 
@@ -239,9 +238,9 @@ internal class JFrogBinaryEnumerateStorageContentStrategy : IEnumerateStorageCon
         paginatedContentResult.Content = JsonObject.Create(JsonSerializer.SerializeToElement(new EnumerateArtifactoryRepositoriesResponse
         {
             Result = RpcResponse.ResultType.Success,
-            Repositories = unscannedRepositories,
+            Repositories = allValidRepositories,
             Pagination = nextPagination,
-            PrioritizedRepositories = nextPriorityOrderBy
+            PrioritizedRepositories = prioritizedRepositories
         }));
 
         return Task.FromResult(paginatedContentResult);
