@@ -35,11 +35,9 @@ internal class DeletePackageHandler : IDeletePackageHandler
 
         try
         {
-            var protocol = request.ProtocolType;
-
             // The HTTP response is disposed when the method exits. Any non-success status code,
             // including redirects, counts as a failure.
-            using var result = await _binaryIntegrationClientFactory.CreateClient(protocol, request.Credentials)
+            using var result = await _binaryIntegrationClientFactory.CreateClient(request.ProtocolType, request.Credentials)
                 .DeleteArtifact(request, client, cancellationToken);
 
             if (result.IsSuccessStatusCode)
