@@ -119,14 +119,14 @@ internal sealed class CopyFilesPipelineHandler(
 
         // A missing credential record gives null like the parse and deserialize failures, so a
         // destination without one fails only its own connection.
-        var encryptedCredentials = await _storageClient.GetStorageCredentials(storageId, cancellationToken);
-        if (encryptedCredentials is null)
+        var serializedCredentials = await _storageClient.GetStorageCredentials(storageId, cancellationToken);
+        if (serializedCredentials is null)
         {
             _logger.LogError("Failed to retrieve credentials for storage ID {StorageId}", storageId);
             return null;
         }
 
-        if (!_credentialsDeserializer.TryDeserializeCredentials(encryptedCredentials, parsedProtocolType, out var credentials))
+        if (!_credentialsDeserializer.TryDeserializeCredentials(serializedCredentials, parsedProtocolType, out var credentials))
         {
             _logger.LogError("{ErrorMessage}", BinariesErrorMessages.UnableToDeserializeError(protocolType));
             return null;
